@@ -58,7 +58,7 @@ public static class GameWorld
         return player;
     }
 
-    public static void Word(string token, string english, string german)
+    private static void Word(string token, string english, string german)
     {
         Localization.instance.AddWord("English", token, english);
         Localization.instance.AddWord("German", token, german);
@@ -80,7 +80,7 @@ public static class GameWorld
     public static void Recipe(ObjectDB db, ItemDrop item, CraftingStation station, params Piece.Requirement[] resources) =>
         db.m_recipes.Add(new Recipe { m_item = item, m_craftingStation = station, m_resources = resources });
 
-    public static void Piece(PieceTable table, string prefab, string token, CraftingStation station, params Piece.Requirement[] resources)
+    private static void Piece(PieceTable table, string prefab, string token, CraftingStation station, params Piece.Requirement[] resources)
     {
         GameObject piece = new GameObject(prefab);
         Piece component = piece.AddComponent<Piece>();
