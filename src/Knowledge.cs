@@ -323,7 +323,7 @@ namespace WaitWhat
         /// <summary>Item names in the player's inventory.</summary>
         public static HashSet<string> CarriedItemKeys(Player player)
         {
-            Inventory inventory = ((Humanoid)player).GetInventory();
+            Inventory inventory = player.GetInventory();
             return new HashSet<string>(
                 inventory.GetAllItems().Select(i => i.m_shared.m_name));
         }
