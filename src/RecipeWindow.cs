@@ -136,10 +136,10 @@ internal sealed class RecipeWindow
     /// <summary>
     /// Distinct removes repeated ingredient keys, so each key reaches Knowledge only once.
     /// </summary>
-    private List<string> IngredientKeys() => _affected.Select((KnownIngredient i) => i.Key).Distinct().ToList();
+    private List<string> IngredientKeys() => _affected.Select(i => i.Key).Distinct().ToList();
 
 
-    private List<string> StationKeys() => _affectedStations.Select((KnownStation s) => s.Key).ToList();
+    private List<string> StationKeys() => _affectedStations.Select(s => s.Key).ToList();
 
 
     /// <summary>
@@ -234,7 +234,7 @@ internal sealed class RecipeWindow
         if (_search.Length == 0)
             GUI.Label(GUILayoutUtility.GetLastRect(), Texts.SearchPlaceholder, _placeholder);
 
-        if (_ingredients.Any((KnownIngredient i) => i.SharesKnowledge))
+        if (_ingredients.Any(i => i.SharesKnowledge))
             GUILayout.Label(Texts.SharedIngredientKnowledge, _label);
 
         DrawIngredientList();
@@ -268,9 +268,9 @@ internal sealed class RecipeWindow
     {
         var biomeEntries = _ingredients.Cast<KnownEntry>()
             .Concat(_stations)
-            .Where((KnownEntry e) => e.Biome != null && e.HasKnownUses)
-            .GroupBy((KnownEntry e) => e.Biome)
-            .ToDictionary((IGrouping<string, KnownEntry> g) => g.Key, (IGrouping<string, KnownEntry> g) => g.Count());
+            .Where(e => e.Biome != null && e.HasKnownUses)
+            .GroupBy(e => e.Biome)
+            .ToDictionary(g => g.Key, g => g.Count());
 
         var shown = _biomes.Biomes.Where(biomeEntries.ContainsKey).ToList();
         if (shown.Count == 0)
@@ -369,16 +369,16 @@ internal sealed class RecipeWindow
     {
         var carried = Knowledge.CarriedItemKeys(Player.m_localPlayer);
         var inRange = StationKeysInDiscoverRange(Player.m_localPlayer);
-        var stations = _affectedStations.Where((KnownStation s) => inRange.Contains(s.Key)).ToList();
-        var ingredients = _affected.Where((KnownIngredient i) => carried.Contains(i.Key)).ToList();
+        var stations = _affectedStations.Where(s => inRange.Contains(s.Key)).ToList();
+        var ingredients = _affected.Where(i => carried.Contains(i.Key)).ToList();
 
         // Rows for things relearned at once (stations in range, then carried ingredients) come
         // first and are highlighted. The remaining affected entries follow, with Except keeping
         // out the ones already listed.
-        _preview = stations.Select((KnownStation s) => PreviewRowFor(s, true, Texts.InRange, (LostRecipe r) => r.StationKeys))
-            .Concat(ingredients.Select((KnownIngredient i) => PreviewRowFor(i, true, Texts.InInventory, (LostRecipe r) => r.IngredientKeys)))
-            .Concat(_affectedStations.Except(stations).Select((KnownStation s) => PreviewRowFor(s, false, null, (LostRecipe r) => r.StationKeys)))
-            .Concat(_affected.Except(ingredients).Select((KnownIngredient i) => PreviewRowFor(i, false, null, (LostRecipe r) => r.IngredientKeys)))
+        _preview = stations.Select(s => PreviewRowFor(s, true, Texts.InRange, r => r.StationKeys))
+            .Concat(ingredients.Select(i => PreviewRowFor(i, true, Texts.InInventory, r => r.IngredientKeys)))
+            .Concat(_affectedStations.Except(stations).Select(s => PreviewRowFor(s, false, null, r => r.StationKeys)))
+            .Concat(_affected.Except(ingredients).Select(i => PreviewRowFor(i, false, null, r => r.IngredientKeys)))
             .ToList();
 
         _inRangeSummary = RelearnSummary(Texts.InRangeSummary, stations);
@@ -397,14 +397,14 @@ internal sealed class RecipeWindow
         {
             Entry = entry,
             Header = (relearned ? $"<color=#ff5a4a>{name}</color> {marker}" : name) + ":",
-            Recipes = _lost.Where((LostRecipe r) => keys(r).Contains(entry.Key)).OrderBy((LostRecipe r) => r.DisplayName).ToList(),
+            Recipes = _lost.Where(r => keys(r).Contains(entry.Key)).OrderBy(r => r.DisplayName).ToList(),
         };
     }
 
 
     private static string RelearnSummary(string text, IEnumerable<KnownEntry> entries)
     {
-        var names = entries.Select((KnownEntry e) => e.DisplayName).ToList();
+        var names = entries.Select(e => e.DisplayName).ToList();
         // Returns null when there are no names, so DrawConfirm skips the label.
         return names.Count == 0 ? null : $"<color=#ff5a4a>{text}: {string.Join(", ", names)}</color>";
     }
@@ -416,15 +416,15 @@ internal sealed class RecipeWindow
         // `s &&` skips stations whose Unity object has been destroyed. Stations are matched by
         // m_name, and the distance must be strictly inside m_discoverRange.
         return new HashSet<string>(CraftingStation.m_allStations
-            .Where((CraftingStation s) => s && Vector3.Distance(s.transform.position, position) < s.m_discoverRange)
-            .Select((CraftingStation s) => s.m_name));
+            .Where(s => s && Vector3.Distance(s.transform.position, position) < s.m_discoverRange)
+            .Select(s => s.m_name));
     }
 
 
     private void DrawConfirm()
     {
         GUILayout.Label(Texts.ConfirmQuestion(_affected.Count, _affectedStations.Count, _lost.Count), _header);
-        if (_affected.Any((KnownIngredient i) => i.SharesKnowledge))
+        if (_affected.Any(i => i.SharesKnowledge))
             GUILayout.Label(Texts.SharedIngredientKnowledge, _label);
 
         if (_inRangeSummary != null)
@@ -501,7 +501,7 @@ internal sealed class RecipeWindow
         var textColor = new Color(0.93f, 0.87f, 0.75f);
         var headerColor = new Color(1f, 0.78f, 0.38f);
 
-        var font = Resources.FindObjectsOfTypeAll<Font>().FirstOrDefault((Font f) => f.name == "AveriaSerifLibre-Bold");
+        var font = Resources.FindObjectsOfTypeAll<Font>().FirstOrDefault(f => f.name == "AveriaSerifLibre-Bold");
         // If the font is missing, font stays null and the styles fall back to the skin's default
         // font.
         if (!font)
